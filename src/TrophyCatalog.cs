@@ -4,6 +4,23 @@ using UnityEngine;
 
 namespace TrophyTweaks
 {
+    /// <summary>Tabs and list sort follow this order; TrophyMenu counts by the int value.</summary>
+    internal enum TrophyGroup
+    {
+        All,
+        Meadows,
+        BlackForest,
+        Swamp,
+        Mountains,
+        Plains,
+        Mistlands,
+        Ashlands,
+        DeepNorth,
+        Ocean,
+        Bosses,
+        Other
+    }
+
     /// <summary>One creature drop table item = one chance source.</summary>
     internal sealed class TrophySource
     {
