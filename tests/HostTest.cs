@@ -46,6 +46,8 @@ namespace TrophyTweaks.Tests
             Host.Key(ModHub.ModHubAPI.HubKey);
             Assert.True(Host.Click("Trophy"));
             Assert.True(TrophyMenu.IsOpen);
+            // The frame of the click still drew the hub; from the next one the window stands alone.
+            Host.Frame();
         }
 
         protected static string Logged(Action action)
