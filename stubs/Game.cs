@@ -291,7 +291,6 @@ public class ItemDrop : MonoBehaviour
 
         public enum ItemType
         {
-            None = 0,
             Material = 1,
             Trophy = 13
         }

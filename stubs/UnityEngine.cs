@@ -94,7 +94,6 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61
     }
 
@@ -124,7 +123,6 @@ namespace UnityEngine
         {
             T c = (T)Activator.CreateInstance(typeof(T), true);
             c.gameObject = this;
-            c.name = name;
             _components.Add(c);
             if (c is MonoBehaviour b)
             {
