@@ -155,15 +155,10 @@ public sealed class Host
     /// <summary>Clicks the middle of the first text the last frame drew that starts with text.</summary>
     public bool Click(string text)
     {
-        foreach (KeyValuePair<Rect, string> d in Engine.Drawn)
-        {
-            if (!d.Value.StartsWith(text, StringComparison.Ordinal)) continue;
-            Engine.Click(d.Key.center);
-            Frame();
-            return true;
-        }
+        int i = Engine.Drawn.FindIndex(d => d.Value.StartsWith(text, StringComparison.Ordinal));
+        if (i >= 0) Engine.Click(Engine.Drawn[i].Key.center);
         Frame();
-        return false;
+        return i >= 0;
     }
 
     public void Type(string text)
