@@ -452,7 +452,7 @@ namespace TrophyTweaks
                 // A new override starts at the chance computed for the highest base chance, as a
                 // percent snapped to 0.5. For example, 0.1234 becomes 12.34 and then 12.5.
                 // Overrides hold percents from 0 to 100, while Compute returns a fraction.
-                pct = Snap(_draft.Compute(e.Prefab, e.MaxBase, 1, false, true) * 100f, 0.5f);
+                pct = Snap(_draft.Compute(e.Prefab, e.MaxBase, 1, e.Boss, true) * 100f, 0.5f);
                 _draft.Overrides[e.Prefab] = pct;
                 has = true;
             }
@@ -529,8 +529,11 @@ namespace TrophyTweaks
             else if (Net.ServerSettings != null)
             {
                 // A client with server settings sends them to the server instead of saving
-                // locally. The status shows whether the send call succeeded.
-                SetStatus(Net.SendToServer(s) ? Loc.T("sent") : Loc.T("send_fail"));
+                // locally. The status shows whether the send call succeeded; a failed send keeps
+                // the draft unsaved.
+                bool sent = Net.SendToServer(s);
+                SetStatus(sent ? Loc.T("sent") : Loc.T("send_fail"));
+                if (!sent) return;
             }
             else
             {
@@ -538,7 +541,8 @@ namespace TrophyTweaks
                 TrophyTweaksPlugin.SaveLocal(s);
                 SetStatus(Loc.T("saved"));
             }
-            // _base is set in every branch, so the draft counts as unchanged afterwards.
+            // _base is set after a save or a send that went out, so the draft counts as unchanged
+            // afterwards.
             _base = s.Clone();
         }
 

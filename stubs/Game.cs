@@ -155,9 +155,10 @@ public class ZNet : MonoBehaviour
         return _peers;
     }
 
+    /// <summary>Null once the server's peer has left the list, as when its connection drops.</summary>
     public ZRpc GetServerRPC()
     {
-        return _serverRpc;
+        return _peers.Exists(p => p.m_rpc == _serverRpc) ? _serverRpc : null;
     }
 
     /// <summary>

@@ -16,6 +16,15 @@ namespace TrophyTweaks.Tests
             Assert.Equal(ChanceMode.Fixed, TrophyTweaksPlugin.Local.Mode);
             Assert.Equal(ChanceMode.Fixed, Net.ServerSettings.Mode);
             Assert.Equal(20, Host.Kill("Boar", 20, 1)["TrophyBoar"]);
+
+            // A send that cannot reach the server leaves the edit unsaved, so Cancel still takes it back.
+            Host.Click("Multiply the vanilla chance");
+            ZNet.instance.GetPeers().Clear();
+            Host.Click("Apply");
+            Assert.Contains("Couldn't reach the server", Texts);
+            Host.Click("Cancel");
+            Host.Frame();
+            Assert.DoesNotContain("Multiplier", Texts);
         }
 
         [Fact]
