@@ -59,7 +59,7 @@ namespace TrophyTweaks
                 // The admin flag is computed per receiving peer, so every peer gets its own
                 // package.
                 pkg.Write(ModHub.HubNet.IsAdmin(ModHub.HubNet.FindPeer(rpc)));
-                rpc.Invoke(RpcSync, new object[] { pkg });
+                rpc.Invoke(RpcSync, pkg);
             }
             catch (System.Exception ex)
             {
@@ -85,7 +85,7 @@ namespace TrophyTweaks
             // Same format marker and settings layout as OnSet reads.
             pkg.Write(1);
             s.Write(pkg);
-            rpc.Invoke(RpcSet, new object[] { pkg });
+            rpc.Invoke(RpcSet, pkg);
             return true;
         }
 
