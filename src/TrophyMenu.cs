@@ -407,9 +407,8 @@ namespace TrophyTweaks
         }
 
         // ---- one trophy: what it is, where it drops, its own chance --------
-        static float DrawTrophy(TrophyEntry e, float w, float top, bool canEdit)
+        static float DrawTrophy(TrophyEntry e, float w, float y, bool canEdit)
         {
-            float y = top;
             var ic = new Rect(0f, y, 64f, 64f);
             ModHub.HubUI.Slot(ic, false, true);
             if (e.Icon != null) ModHub.HubUI.DrawSprite(new Rect(ic.x + 6f, ic.y + 6f, 52f, 52f), e.Icon);
